@@ -782,6 +782,14 @@ namespace EtabsChecker
                     preview.WindowState = FormWindowState.Maximized;
                     preview.UseAntiAlias = true;
                     preview.Text = "پیش\u200Cنمایش گزارش";
+                    // Mono's preview: its Print button (the first) prints nothing and the document keeps the preview's controller
+                    foreach (Control bar in preview.Controls)
+                        if (bar is ToolBar) ((ToolBar)bar).ButtonClick += (s, a) =>
+                        {
+                            if (((ToolBar)s).Buttons.IndexOf(a.Button) != 0) return;
+                            report.Document.PrintController = new StandardPrintController();
+                            report.Document.Print();
+                        };
                     preview.ShowDialog(this);
                 }
             }

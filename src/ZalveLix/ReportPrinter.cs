@@ -64,6 +64,12 @@ namespace EtabsChecker
                 }
             }
             catch { }
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono hands CUPS a landscape page turned once more; a wide A4 sheet prints the same layout
+                Document.DefaultPageSettings.Landscape = false;
+                Document.DefaultPageSettings.PaperSize = new PaperSize("A4", 1169, 827);
+            }
             Document.BeginPrint += OnBeginPrint;
             Document.PrintPage += OnPrintPage;
         }
