@@ -39,6 +39,13 @@ namespace ETABSv1
             return list.ToArray();
         }
 
+        internal int NameList(string table, string field, ref int numberNames, ref string[] myName)
+        {
+            myName = Column(table, field);
+            numberNames = myName.Length;
+            return 0;
+        }
+
         internal double[] Numbers(string table, string field)
         {
             return Array.ConvertAll(Column(table, field), ToD);
@@ -94,12 +101,7 @@ namespace ETABSv1
     {
         const string T = "Load Pattern Definitions";
 
-        public int GetNameList(ref int numberNames, ref string[] myName)
-        {
-            myName = m.Column(T, "Name");
-            numberNames = myName.Length;
-            return 0;
-        }
+        public int GetNameList(ref int numberNames, ref string[] myName) { return m.NameList(T, "Name", ref numberNames, ref myName); }
 
         public int GetLoadType(string name, ref eLoadPatternType myType)
         {
@@ -123,12 +125,7 @@ namespace ETABSv1
         public cCaseModal ModalEigen { get { return new cCaseModal { m = m, Kind = "ModalEigen" }; } }
         public cCaseModal ModalRitz { get { return new cCaseModal { m = m, Kind = "ModalRitz" }; } }
 
-        public int GetNameList(ref int numberNames, ref string[] myName)
-        {
-            myName = m.Column("Load Case Definitions", "Name");
-            numberNames = myName.Length;
-            return 0;
-        }
+        public int GetNameList(ref int numberNames, ref string[] myName) { return m.NameList("Load Case Definitions", "Name", ref numberNames, ref myName); }
     }
 
     public class cCaseModal : cPart
@@ -283,12 +280,7 @@ namespace ETABSv1
             return 0;
         }
 
-        public int GetNameList(ref int numberNames, ref string[] myName)
-        {
-            myName = m.Column(T, "UniqueName");
-            numberNames = myName.Length;
-            return 0;
-        }
+        public int GetNameList(ref int numberNames, ref string[] myName) { return m.NameList(T, "UniqueName", ref numberNames, ref myName); }
 
         public int GetLabelFromName(string name, ref string label, ref string story)
         {
@@ -385,12 +377,7 @@ namespace ETABSv1
     {
         const string T = "Diaphragm Definitions";
 
-        public int GetNameList(ref int numberNames, ref string[] myName)
-        {
-            myName = m.Column(T, "Name");
-            numberNames = myName.Length;
-            return 0;
-        }
+        public int GetNameList(ref int numberNames, ref string[] myName) { return m.NameList(T, "Name", ref numberNames, ref myName); }
 
         public int GetDiaphragm(string name, ref bool semiRigid)
         {
