@@ -71,9 +71,9 @@ namespace EtabsChecker
             try
             {
                 string[] arr = cases.ToArray();
-                M.DatabaseTables.SetLoadCasesSelectedForDisplay(ref arr);
+                if (M.DatabaseTables.SetLoadCasesSelectedForDisplay(ref arr) != 0) throw new Exception();
             }
-            catch { }
+            catch (Exception e) { throw new Exception("انتخاب حالت بار «" + string.Join("، ", cases) + "» برای نمایش ناموفق بود", e); }
             try
             {
                 string[] none = new string[0];

@@ -87,9 +87,9 @@ namespace EtabsChecker
             try
             {
                 string[] arr = combos.ToArray();
-                M.DatabaseTables.SetLoadCombinationsSelectedForDisplay(ref arr);
+                if (M.DatabaseTables.SetLoadCombinationsSelectedForDisplay(ref arr) != 0) throw new Exception();
             }
-            catch { }
+            catch (Exception e) { throw new Exception("انتخاب ترکیب بار «" + string.Join("، ", combos) + "» برای نمایش ناموفق بود", e); }
         }
     }
 }

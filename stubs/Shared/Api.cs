@@ -142,9 +142,17 @@ namespace ETABSv1
             return 0;
         }
 
-        public int SetLoadCasesSelectedForDisplay(ref string[] names) { cases = new HashSet<string>(names); return 0; }
+        public int SetLoadCasesSelectedForDisplay(ref string[] names) { return Select(ref cases, names, "Load Case Definitions"); }
 
-        public int SetLoadCombinationsSelectedForDisplay(ref string[] names) { combos = new HashSet<string>(names); return 0; }
+        public int SetLoadCombinationsSelectedForDisplay(ref string[] names) { return Select(ref combos, names, "Load Combination Definitions"); }
+
+        // a name that the model does not define is refused, and the selection stays as it was
+        int Select(ref HashSet<string> selected, string[] names, string table)
+        {
+            foreach (string n in names) if (model.Rows(table, "Name", n).Count == 0) return 1;
+            selected = new HashSet<string>(names);
+            return 0;
+        }
 
         bool Shown(string name)
         {

@@ -159,6 +159,8 @@ namespace EtabsChecker.Tests
         {
             var checker = Model.Etabs();
             Assert.Equal("هیچ حالت باری برای دریفت انتخاب نشده است.", Assert.Throws<Exception>(() => checker.Drift(new List<string>(), false)).Message);
+            // ETABS refuses a case it does not define: no drifts of the cases selected before
+            Assert.Equal("انتخاب حالت بار «EX، PushY» برای نمایش ناموفق بود", Assert.Throws<Exception>(() => checker.Drift(new List<string> { "EX", "PushY" }, true)).Message);
 
             string file = Path.GetTempFileName();
             string text = File.ReadAllText(Path.Combine(Model.Stubs, "etabs-model.txt"));

@@ -54,6 +54,9 @@ namespace EtabsChecker.Tests
             Result soil, diff;
             Assert.Equal("هیچ ترکیب باری انتخاب نشده است.",
                 Assert.Throws<Exception>(() => Model.Safe().SoilAndSettlement(new List<string>(), 500, s => { }, out soil, out diff)).Message);
+            // SAFE refuses a combo it does not define: no results of the combos selected before
+            Assert.Equal("انتخاب ترکیب بار «SERV2، SERV3» برای نمایش ناموفق بود",
+                Assert.Throws<Exception>(() => Model.Safe().SoilAndSettlement(new List<string> { "SERV2", "SERV3" }, 500, s => { }, out soil, out diff)).Message);
 
             string file = Path.GetTempFileName();
             string text = File.ReadAllText(Path.Combine(Model.Stubs, "safe-model.txt"));
