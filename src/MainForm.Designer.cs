@@ -2,7 +2,6 @@ using EtabsChecker.Licensing;
 using System;
 using System.Collections.Generic;
 using ClosedXML.Excel;
-using MessageDialog = System.Windows.Forms.MessageBox;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Net.NetworkInformation;
@@ -1499,7 +1498,7 @@ namespace EtabsChecker
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
                         "https://account.example/desktop.php?app=etabs-checker") { UseShellExecute = true });
                 }
-                catch { MessageDialog.Show("https://account.example/desktop.php?app=etabs-checker", "نشانی حساب سایت"); }
+                catch { MessageBox.Show("https://account.example/desktop.php?app=etabs-checker", "نشانی حساب سایت"); }
             });
             accountButton.DropDownItems.Add("خروج از حساب برنامه", null, async delegate { await LogoutLicenseAsync(); });
             statusStrip.Items.Add(new ToolStripSeparator());
@@ -1548,7 +1547,7 @@ namespace EtabsChecker
             catch (Exception exception)
             {
                 if (!this.IsDisposed && !(exception is OperationCanceledException))
-                    MessageDialog.Show(WelnelorLicense.FriendlyError(exception), "حساب و اشتراک",
+                    MessageBox.Show(WelnelorLicense.FriendlyError(exception), "حساب و اشتراک",
                         MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1,
                         MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
@@ -1600,7 +1599,7 @@ namespace EtabsChecker
         async Task LogoutLicenseAsync()
         {
             if (licenseOperation || checkingLicense || showingLicense) return;
-            if (MessageDialog.Show("از حساب این برنامه خارج شوید؟ نتایج موجود برای ذخیره و چاپ باقی می\u200Cمانند.",
+            if (MessageBox.Show("از حساب این برنامه خارج شوید؟ نتایج موجود برای ذخیره و چاپ باقی می\u200Cمانند.",
                     "خروج از حساب", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2,
                     MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading) != DialogResult.Yes) return;
             checkingLicense = true;
@@ -1611,7 +1610,7 @@ namespace EtabsChecker
             }
             catch (Exception exception)
             {
-                if (!this.IsDisposed) MessageDialog.Show(WelnelorLicense.FriendlyError(exception), "خروج از حساب");
+                if (!this.IsDisposed) MessageBox.Show(WelnelorLicense.FriendlyError(exception), "خروج از حساب");
             }
             finally
             {
