@@ -1,12 +1,8 @@
 using EtabsChecker.Licensing;
 using System;
 using System.Collections.Generic;
-using ClosedXML.Excel;
 using System.Drawing;
-using System.Drawing.Printing;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace EtabsChecker

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Linq;
-using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ETABSv1;
-using ClosedXML.Excel;
 using System.Drawing.Printing;
-using System.Web.Script.Serialization;
-using System.Security.Cryptography;
 
 namespace EtabsChecker
 {
