@@ -842,8 +842,8 @@ namespace EtabsChecker
             {
                 var modes = cases[lc];
                 modes.Sort((a, b) => a.Mode.CompareTo(b.Mode));
-                int minM, reqM;
-                string mtype = E.ModalModes(lc, out minM, out reqM);
+                int maxModes, minModes;
+                string mtype = E.ModalModes(lc, out maxModes, out minModes);
                 var first = modes[0]; var last = modes[modes.Count - 1];
                 var bx = first; var by = first; var bt = first;
                 int sx = 0, sy = 0;
@@ -858,9 +858,9 @@ namespace EtabsChecker
                 var notes = new List<string>();
                 if (last.SX < 0.9 || last.SY < 0.9) notes.Add("مجموع جرم مؤثر یک راستا < ۹۰٪");
                 if (first.RZ > Math.Max(first.UX, first.UY)) notes.Add("مود اول پیچشی است");
-                if (reqM > 0 && modes.Count < reqM) notes.Add("تعداد مود محاسبه\u200Cشده کمتر از حداقل تعریف\u200Cشده");
+                if (minModes > 0 && modes.Count < minModes) notes.Add("تعداد مود محاسبه\u200Cشده کمتر از حداقل تعریف\u200Cشده");
                 summary.Add(notes.Count > 0 ? "warn" : "", lc, mtype == "" ? "—" : mtype,
-                    minM >= 0 ? reqM + " / " + minM : "—", modes.Count.ToString(), Util.Fmt(first.T),
+                    maxModes >= 0 ? minModes + " / " + maxModes : "—", modes.Count.ToString(), Util.Fmt(first.T),
                     "مود " + bx.Mode + ": T=" + Util.Fmt(bx.T) + " (" + Util.Pct(bx.UX) + ")",
                     "مود " + by.Mode + ": T=" + Util.Fmt(by.T) + " (" + Util.Pct(by.UY) + ")",
                     "مود " + bt.Mode + ": T=" + Util.Fmt(bt.T) + " (" + Util.Pct(bt.RZ) + ")",
