@@ -975,12 +975,12 @@ namespace EtabsChecker
                     string typ = defs.ContainsKey(kv.Key) ? defs[kv.Key] : "?";
                     parts.Add(kv.Key + " (" + typ + ")" + (d.Dia.Count > 1 ? " ×" + kv.Value : ""));
                 }
-                string out1 = "—";
+                string inResults = "—";
                 if (used.Count > 0)
                 {
                     var l = used.ContainsKey(story) ? new List<string>(used[story]) : new List<string>();
                     l.Sort();
-                    out1 = string.Join("، ", l);
+                    inResults = string.Join("، ", l);
                 }
                 d.None.Sort(Util.NaturalCompare);
                 bool hasOut = used.ContainsKey(story) && used[story].Count > 0;
@@ -993,7 +993,7 @@ namespace EtabsChecker
                 var head = new List<string>();
                 for (int i = 0; i < d.None.Count && i < 15; i++) head.Add(d.None[i]);
                 string none = string.Join("، ", head) + (d.None.Count > 15 ? " … (+" + (d.None.Count - 15) + ")" : "");
-                res.Add(sev, story, parts.Count == 0 ? "—" : string.Join("، ", parts), out1, d.Count.ToString(), d.None.Count.ToString(), none, note);
+                res.Add(sev, story, parts.Count == 0 ? "—" : string.Join("، ", parts), inResults, d.Count.ToString(), d.None.Count.ToString(), none, note);
             }
             return res;
         }
