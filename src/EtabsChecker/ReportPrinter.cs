@@ -360,7 +360,7 @@ namespace EtabsChecker
             if (need_sum <= W)
             {
                 // fits as is - scale up so the table spans more of the content width
-                float grow = (need_sum >= W * 0.6f) ? (float)(W / need_sum) : 1.15f;
+                float grow = (need_sum >= W * 0.6f) ? W / need_sum : 1.15f;
                 for (int c = 0; c < nc; c++) wd[c] = need[c] * grow;
             }
             else
