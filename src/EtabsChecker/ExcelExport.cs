@@ -32,7 +32,7 @@ namespace EtabsChecker
                             var cell = ws.Cell(i + 2, c + 1);
                             double v = Util.ToD(row[c]);
                             if (!double.IsNaN(v) && row[c] != "—") cell.Value = v;      // عدد، تا Excel مرتب‌سازی عددی انجام دهد
-                            else cell.Value = row[c];
+                            else cell.SetValue(row[c]);
                             cell.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
                         }
                         XLColor bg = null;

@@ -17,17 +17,20 @@ namespace EtabsChecker.Tests
         {
             Checker checker = Model.Etabs();
             const string longName = "ضرایب اصلاح سختی در سطح المان، گروه‌بندی‌شده بر اساس مقطع";
+            Result modalSummary, modalModes;
+            checker.Modal(out modalSummary, out modalModes);
             var sheets = new List<KeyValuePair<string, Result>>
             {
                 new KeyValuePair<string, Result>("دریفت", checker.Drift(new List<string> { "EXP" }, false)),
                 new KeyValuePair<string, Result>("ناحیه صلب", checker.RigidZones()),
                 new KeyValuePair<string, Result>(longName, checker.RigidZones()),
+                new KeyValuePair<string, Result>("مودال-خلاصه", modalSummary),
             };
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
             ExcelExport.Save(path, sheets);
             using (var wb = new XLWorkbook(path))
             {
-                Assert.Equal(new[] { "دریفت", "ناحیه صلب", longName.Substring(0, 31) }, wb.Worksheets.Select(w => w.Name).ToArray());
+                Assert.Equal(new[] { "دریفت", "ناحیه صلب", longName.Substring(0, 31), "مودال-خلاصه" }, wb.Worksheets.Select(w => w.Name).ToArray());
                 IXLWorksheet drift = wb.Worksheet("دریفت");
                 Assert.True(drift.Cell(1, 1).Style.Font.Bold);
                 Assert.Equal("حالت بار", drift.Cell(1, 1).GetString());
@@ -40,6 +43,7 @@ namespace EtabsChecker.Tests
                 Assert.Equal(XLDataType.Text, rigid.Cell(2, 4).DataType);
                 Assert.Equal("—", rigid.Cell(2, 4).GetString());
                 Assert.Equal(XLColor.FromArgb(227, 240, 255), rigid.Cell(3, 1).Style.Fill.BackgroundColor);
+                Assert.Equal("1 / 12", wb.Worksheet("مودال-خلاصه").Cell(2, 3).GetString());   // Modal's mode counts stay text
             }
             File.Delete(path);
         }
