@@ -338,6 +338,7 @@ namespace EtabsChecker
                         catch (Exception ex)
                         {
                             ShowResult(dgvModsSec, Result.Error(ex.Message));
+                            ShowResult(dgvModsEl, Result.Error(ex.Message));
                             Log("[mods] " + ex.Message);
                         }
                         Progress("ترکیبات طراحی…");
@@ -372,6 +373,7 @@ namespace EtabsChecker
                             catch (Exception ex)
                             {
                                 ShowResult(dgvModalSum, Result.Error(ex.Message));
+                                ShowResult(dgvModalModes, Result.Error(ex.Message));
                                 Log("[modal] " + ex.Message);
                             }
                             Progress("خروج از مرکزیت…");
@@ -392,6 +394,14 @@ namespace EtabsChecker
                             cmbY2.SelectedItem = second;
                             RunShear();
                         }
+                        else
+                            foreach (DataGridView grid in new DataGridView[] { dgvModalSum, dgvModalModes, dgvEcc, dgvDrift, dgvShear })
+                            {
+                                grid.Rows.Clear();
+                                grid.Columns.Clear();
+                                grid.Tag = null;
+                                OnResultShown(grid);
+                            }
                     }
                     finally
                     {
@@ -926,6 +936,7 @@ namespace EtabsChecker
                 catch (Exception ex)
                 {
                     ShowResult(dgvSoil, Result.Error(ex.Message));
+                    ShowResult(dgvDiff, Result.Error(ex.Message));
                     Log("[soil] " + ex);
                     Progress("خطا — زبانه «پیام\u200Cها» را ببینید.");
                 }
