@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -58,6 +60,23 @@ namespace EtabsChecker.Tests
                 Assert.Throws<LicenseException>(() => license.ThrowIfNoLease());
                 await license.LogoutAsync(CancellationToken.None);      // signing out without a token sends nothing
                 Assert.Equal(0, server.Calls);
+            }
+        }
+
+        [Fact]
+        public async Task SigningOutWhileTheServerCannotBeReachedStillForgetsTheStoredSession()
+        {
+            var server = new Refusing();
+            string folder = Folder(), session = Path.Combine(folder, "session.dpapi");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(session, ProtectedData.Protect(Encoding.ASCII.GetBytes(new string('a', 64)), null, DataProtectionScope.CurrentUser));
+            using (var license = new WelnelorLicense(folder, server))
+            {
+                var e = await Assert.ThrowsAsync<LicenseException>(() => license.LogoutAsync(CancellationToken.None));
+                Assert.Equal(Refusal, e.Message);
+                Assert.False(File.Exists(session));
+                await license.LogoutAsync(CancellationToken.None);      // the token is forgotten too: nothing more is sent
+                Assert.Equal(1, server.Calls);
             }
         }
     }

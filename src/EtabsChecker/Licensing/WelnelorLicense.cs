@@ -220,8 +220,8 @@ namespace EtabsChecker.Licensing
             try
             {
                 ClearLease();
-                if (token != null) await RequestAsync(new { purpose = "logout" }, true, ct).ConfigureAwait(false);
-                token = null; if (File.Exists(tokenPath)) File.Delete(tokenPath);
+                try { if (token != null) await RequestAsync(new { purpose = "logout" }, true, ct).ConfigureAwait(false); }
+                finally { token = null; if (File.Exists(tokenPath)) File.Delete(tokenPath); }
             }
             finally { gate.Release(); }
         }
